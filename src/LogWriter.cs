@@ -49,4 +49,15 @@ partial class LogWriter
         // Flushed per line so entries survive a crash before EndLog.
         logWriter.Flush();
     }        
+    
+    public static string GetTimeStringNow(int format)
+    {
+        // The compact form has no separators so it can stand in a file name; the full form
+        // carries the date and time for log lines.
+        if(format == TIME_FMT_COMPACT)
+        {
+            return DateTime.Now.ToString("yyyyMMddHHmmss");
+        }
+        return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+    }
 }

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace LiveSpaceSaver
@@ -222,7 +223,7 @@ namespace LiveSpaceSaver
             this.treeViewSpaceContents.Name = "treeViewSpaceContents";
             this.treeViewSpaceContents.Nodes.AddRange(new System.Windows.Forms.TreeNode[] {
             ((System.Windows.Forms.TreeNode)(resources.GetObject("treeViewSpaceContents.Nodes")))});
-            this.tableLayoutPanel1.SetRowSpan(this.treeViewSpaceContents, 4);
+            this.tableLayoutPanel1.SetRowSpan(this.treeViewSpaceContents, 3);
             this.treeViewSpaceContents.AfterCheck += new System.Windows.Forms.TreeViewEventHandler(this.treeViewSpaceContents_AfterCheck);
             this.treeViewSpaceContents.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.treeViewSpaceContents_AfterSelect);
             // 
@@ -300,6 +301,8 @@ namespace LiveSpaceSaver
             this.toolStripTextBoxUserName.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
             this.toolStripTextBoxUserName.Name = "toolStripTextBoxUserName";
             resources.ApplyResources(this.toolStripTextBoxUserName, "toolStripTextBoxUserName");
+            // Mono sizes a tool strip text box by its text; the minimum keeps the designed width.
+            this.toolStripTextBoxUserName.TextBox.MinimumSize = this.toolStripTextBoxUserName.Size;
             this.toolStripTextBoxUserName.TextChanged += new System.EventHandler(this.toolStripTextBoxUserName_TextChanged);
             // 
             // toolStripLabelGetIndexFrom
@@ -313,6 +316,7 @@ namespace LiveSpaceSaver
             this.toolStripTextBoxGetIndexFrom.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
             this.toolStripTextBoxGetIndexFrom.Name = "toolStripTextBoxGetIndexFrom";
             resources.ApplyResources(this.toolStripTextBoxGetIndexFrom, "toolStripTextBoxGetIndexFrom");
+            this.toolStripTextBoxGetIndexFrom.TextBox.MinimumSize = this.toolStripTextBoxGetIndexFrom.Size;
             this.toolStripTextBoxGetIndexFrom.TextChanged += new System.EventHandler(this.toolStripTextBoxGetIndexFrom_TextChanged);
             // 
             // toolStripLabelGetIndexTo
@@ -327,6 +331,7 @@ namespace LiveSpaceSaver
             this.toolStripTextBoxGetIndexTo.CharacterCasing = System.Windows.Forms.CharacterCasing.Lower;
             this.toolStripTextBoxGetIndexTo.Name = "toolStripTextBoxGetIndexTo";
             resources.ApplyResources(this.toolStripTextBoxGetIndexTo, "toolStripTextBoxGetIndexTo");
+            this.toolStripTextBoxGetIndexTo.TextBox.MinimumSize = this.toolStripTextBoxGetIndexTo.Size;
             this.toolStripTextBoxGetIndexTo.TextChanged += new System.EventHandler(this.toolStripTextBoxGetIndexTo_TextChanged);
             // 
             // toolStripButtonGetContent
@@ -758,12 +763,68 @@ namespace LiveSpaceSaver
 
         private void toolStripTextBoxGetIndexFrom_TextChanged(object sender, EventArgs e)
         {
-
+            this.getBlogFromMonth = VerifyYearMonthFormat(this.toolStripTextBoxGetIndexFrom.Text);
         }
 
         private void toolStripTextBoxGetIndexTo_TextChanged(object sender, EventArgs e)
         {
+            this.getBlogToMonth = VerifyYearMonthFormat(this.toolStripTextBoxGetIndexTo.Text);
+        }
 
+        private void toolStripButtonGetContent_Click(object sender, System.EventArgs e)
+        {
+            this.logger.WriteLog("toolStripButtonGetContent_Click: Get content button clicked.");
+            ResetStates();
+            this.treeViewSpaceContents.Nodes[0].Nodes.Clear();
+            this.InRetrievingBlogIndex = true;
+            this.toolStripButtonSave.Enabled = false;
+            this.browserTask = this.BTSGetBlogIndex;
+
+            //A whole address is taken as it is, a user name is put behind the common blog address.
+            if (this.toolStripTextBoxUserName.Text.StartsWith(this.URLPrefix))
+            {
+                this.BlogUserURL = this.toolStripTextBoxUserName.Text;
+            }
+            else
+            {
+                this.BlogUserURL = this.BlogCommonURL + this.toolStripTextBoxUserName.Text;
+            }
+            OnGotLiveSpaceFirstPage(WebPageHtmlReader(this.BlogUserURL));
+        }
+
+        private void webBrowserContent_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
+        {
+            HtmlDocument htmlDoc = ((WebBrowser)sender).Document;
+
+            //Every month of the index list within From..To becomes a month node and a task.
+            foreach (HtmlElement anchorElem in htmlDoc.GetElementsByTagName("A"))
+            {
+                Match monthMatch = Regex.Match(anchorElem.Id, "^LN_(\\d{4})(\\d{1,2})$");
+                if (monthMatch.Success)
+                {
+                    DateTime month = new DateTime(Convert.ToInt32(monthMatch.Groups[1].Value), Convert.ToInt32(monthMatch.Groups[2].Value), 1);
+                    if ((this.getBlogFromMonth == null || month >= (DateTime)this.getBlogFromMonth) &&
+                        (this.getBlogToMonth == null || month <= (DateTime)this.getBlogToMonth))
+                    {
+                        TreeNode monthNode = new TreeNode(anchorElem.InnerText);
+                        monthNode.Tag = GetNextTreeNodeTag(anchorElem.GetAttribute("href"));
+                        this.treeViewSpaceContents.Nodes[0].Nodes.Add(monthNode);
+                        this.browserTaskList.Add(monthNode);
+                    }
+                }
+            }
+
+            this.logger.WriteLog("webBrowserContent_DocumentCompleted: Months to retrieve: " + this.browserTaskList.Count);
+            this.toolStripProgressBar1.Maximum = this.browserTaskList.Count;
+            if (this.browserTaskList.Count > 0)
+            {
+                this.browserTask = this.BTSGetBlogsOfIndex;
+                GetBlogItemStartNavigateWithTimeout(((NodeIndexTag)((TreeNode)this.browserTaskList[0]).Tag).tag);
+            }
+            else
+            {
+                this.InRetrievingBlogIndex = false;
+            }
         }
     }
 }
