@@ -2,7 +2,8 @@
 // 127.0.0.1, each space in spaces/<space>.xml as the program's parsing expects it: the space page
 // with the archive list of months, each month's pages of post titles, each post's page with its
 // comments, and one blank placeholder picture for every picture link. Anything else answers 404.
-// Usage: mono BlogHost.exe PORT   (then type http://127.0.0.1:PORT/demo/ into the space box)
+// Usage: mono BlogHost.exe PORT   (then type http://127.0.0.1:PORT/demo/ into the space box;
+// it serves until it is stopped)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -32,20 +33,14 @@ public class BlogHost
     {
         BlogHost host = new BlogHost(int.Parse(args[0]), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "spaces"));
         host.Start();
-        Console.WriteLine("Serving " + host.site + "/demo/ ; press Enter to stop.");
-        Console.ReadLine();
-        host.Stop();
+        Console.WriteLine("Serving " + host.site + "/demo/");
+        System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
     }
 
     public void Start()
     {
         listener.Start();
         listener.BeginGetContext(OnRequest, null);
-    }
-
-    public void Stop()
-    {
-        listener.Close();
     }
 
     private void OnRequest(IAsyncResult result)
@@ -58,7 +53,7 @@ public class BlogHost
         }
         catch (Exception)
         {
-            return; // stopped
+            return; // the listener has closed
         }
         byte[] body = Answer(context.Request.Url.AbsolutePath, context.Request.QueryString["page"], context.Response);
         if (body == null)
