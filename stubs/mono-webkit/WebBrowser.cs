@@ -212,17 +212,12 @@ namespace Mono.WebKit
 
         public override int GetHashCode() { return node.GetHashCode(); }
 
-        public NodeType Type
-        {
-            get { return node.NodeType == Html.HtmlNodeType.Element ? NodeType.Element : node.NodeType == Html.HtmlNodeType.Text ? NodeType.Text : node.NodeType == Html.HtmlNodeType.Comment ? NodeType.Comment : NodeType.Document; }
-        }
-
-        public string LocalName { get { return node.Name; } }
-
         public IElement AppendChild(IElement child) { throw WebBrowser.Unused(); }
         public void Blur() { throw WebBrowser.Unused(); }
         public void Focus() { throw WebBrowser.Unused(); }
         public void ScrollIntoView(bool alignWithTop) { throw WebBrowser.Unused(); }
+        public NodeType Type { get { throw WebBrowser.Unused(); } }
+        public string LocalName { get { throw WebBrowser.Unused(); } }
         public IElementCollection All { get { throw WebBrowser.Unused(); } }
         public int ClientWidth { get { throw WebBrowser.Unused(); } }
         public int ClientHeight { get { throw WebBrowser.Unused(); } }
@@ -296,7 +291,7 @@ namespace Mono.WebKit
 
         public IElement DocumentElement { get { return this; } }
         public string Url { get { return url; } }
-        public IElement Body { get { return List(node.Descendants("body")).Cast<IElement>().FirstOrDefault(); } }
+        public IElement Body { get { throw WebBrowser.Unused(); } }
 
         public IAttribute CreateAttribute(string name) { throw WebBrowser.Unused(); }
         public IElement CreateElement(string tagName) { throw WebBrowser.Unused(); }
