@@ -28,7 +28,8 @@ namespace Mono.WebKit
 
         public bool Load(IntPtr handle, int width, int height)
         {
-            context = SynchronizationContext.Current ?? new SynchronizationContext();
+            // The control that hosts the engine has installed the form thread's context by now.
+            context = SynchronizationContext.Current;
             document = new Document(this, "", "about:blank");
             return true;
         }
@@ -144,7 +145,7 @@ namespace Mono.WebKit
             this.node = node;
         }
 
-        internal Element Wrap(Html.HtmlNode other)
+        private Element Wrap(Html.HtmlNode other)
         {
             // Whitespace between tags is no node, as the original host's browser had it.
             while (other != null && other.NodeType == Html.HtmlNodeType.Text && string.IsNullOrWhiteSpace(other.InnerText))
@@ -154,7 +155,7 @@ namespace Mono.WebKit
             return other == null ? null : new Element(browser, other);
         }
 
-        internal Nodes List(System.Collections.Generic.IEnumerable<Html.HtmlNode> nodes)
+        private Nodes List(System.Collections.Generic.IEnumerable<Html.HtmlNode> nodes)
         {
             Nodes list = new Nodes();
             foreach (Html.HtmlNode each in nodes)
