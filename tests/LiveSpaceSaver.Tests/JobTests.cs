@@ -15,6 +15,11 @@ public class JobTests
         return node.Nodes.Cast<TreeNode>().Select(child => child.Text).ToArray();
     }
 
+    static int PostCount(Form1 form)
+    {
+        return Ui.Root(form).Nodes.Cast<TreeNode>().Sum(month => month.Nodes.Count);
+    }
+
     static string PreviewText(Form1 form)
     {
         return Ui.Get<WebBrowser>(form, "webBrowserBlogPreview").DocumentText;
@@ -28,7 +33,7 @@ public class JobTests
     [Fact]
     public void StartShowsRootNodeWithSaveAndGetContentDisabledAndLogsNumberedLines()
     {
-        int logged = File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "runlog.txt")) ? Ui.Log().Length : 0;
+        int logged = File.Exists(Ui.LogPath) ? Ui.Log().Length : 0;
         Ui.Run(form =>
         {
             Assert.Equal("Blog space", Ui.Root(form).Text);
@@ -75,7 +80,7 @@ public class JobTests
         {
             Ui.GetContent(form, Ui.Space, from, to);
             Assert.Equal(new[] { "April 2010", "March 2010", "January 2010", "December 2009", "November 2009" }, Titles(Ui.Root(form)));
-            Assert.Equal(12, Ui.Root(form).Nodes.Cast<TreeNode>().Sum(month => month.Nodes.Count));
+            Assert.Equal(12, PostCount(form));
         });
     }
 
@@ -175,7 +180,7 @@ public class JobTests
             Ui.Get<ToolStripButton>(form, "toolStripButtonGetContent").PerformClick();
             Ui.Get<ToolStripButton>(form, "toolStripButtonStop").PerformClick();
             Ui.Pump(() => !Ui.Get<bool>(form, "InRetrievingBlogIndex"), "index retrieval");
-            Assert.Equal(12, Ui.Root(form).Nodes.Cast<TreeNode>().Sum(month => month.Nodes.Count));
+            Assert.Equal(12, PostCount(form));
         });
     }
 

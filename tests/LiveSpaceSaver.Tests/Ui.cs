@@ -169,9 +169,11 @@ static class Ui
         return Get<TreeView>(form, "treeViewSpaceContents").Nodes[0];
     }
 
+    public static readonly string LogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "runlog.txt");
+
     public static string Log()
     {
-        using (FileStream log = new FileStream(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "runlog.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        using (FileStream log = new FileStream(LogPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
         {
             return new StreamReader(log).ReadToEnd();
         }
