@@ -45,7 +45,7 @@ partial class LogWriter
     public void WriteLog(string log)
     {              
         // Each line gets a zero-padded running number, e.g. ".00000042", reset to 0 per StartLog.
-        logWriter.WriteLine(GetTimeStringNow(TIME_FMT_FULL) + ".{0:D8} " + log, lineCounter++);
+        logWriter.WriteLine(GetTimeStringNow(TIME_FMT_FULL) + ".{0:D8} {1}", lineCounter++, log);
         // Flushed per line so entries survive a crash before EndLog.
         logWriter.Flush();
     }        

@@ -84,13 +84,15 @@ public class JobTests
         });
     }
 
-    [Fact]
-    public void GetContentOfAnUnknownSpaceEndsInTheNetworkErrorWithAnEmptyTree()
+    [Theory]
+    [InlineData("/nobody/")]
+    [InlineData("/{nobody}/")]
+    public void GetContentOfAnUnknownSpaceEndsInTheNetworkErrorWithAnEmptyTree(string space)
     {
         Ui.Run(form =>
         {
             Func<string> caption = Ui.AnswerMessageBox();
-            Ui.GetContent(form, Ui.Site + "/nobody/", "", "");
+            Ui.GetContent(form, Ui.Site + space, "", "");
             Assert.Equal("Network Error", caption());
             Assert.Empty(Ui.Root(form).Nodes);
         });
