@@ -31,8 +31,8 @@ class StringFmtAdapter
         
         matchValue = match.Groups[1].Value;
         
-        // The pattern allows any letter, so only the length is checked; a non-hex letter such as
-        // "g" makes Int32.Parse below throw.
+        // The pattern takes hex digits only, so only the length is checked; other text such as
+        // "\users" is not matched and stays as it is.
         if(matchValue.Length != 4)
         {
             strReturn = "";
@@ -125,11 +125,10 @@ class StringFmtAdapter
         
         matchValue = match.Value;      
                    
-        // A single-digit escape such as "\x7" is returned as the digit character itself, not as
-        // code 7.
+        // A single-digit escape such as "\x7" gives code 7.
         if(matchValue.Length == 3)
         {           
-			c = matchValue[2];
+			c = Convert.ToChar(Int32.Parse(matchValue.Substring(2, 1), NumberStyles.AllowHexSpecifier));
         }            
         else if(matchValue.Length == 4)
         {           
@@ -166,9 +165,12 @@ class StringFmtAdapter
         
         matchValue = match.Groups[1].Value;
         
-        // The lazy \d*? can match "&#;", giving an empty group that makes Int32.Parse throw;
-        // values above 65535 make Convert.ToChar throw.
-        int val = Int32.Parse(matchValue, NumberStyles.Integer);
+        // The lazy \d*? can match "&#;": that, and a value above 65535, is left as it is.
+        int val;
+        if(!Int32.TryParse(matchValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out val) || val > 0xFFFF)
+        {
+            return match.Value;
+        }
 
         char ch;            
 
@@ -188,7 +190,7 @@ class StringFmtAdapter
         _tempVar_Evaluator = null;
         
         // A new Regex is built on every call; the replacement runs once per match, left to right.
-        pattern = @"\\u([a-zA-Z0-9]{4})";
+        pattern = @"\\u([a-fA-F0-9]{4})";
         reg = new Regex(pattern);           
         _tempVar_Evaluator = new MatchEvaluator(StringFmtAdapter.UnicodeHexToString);
         
