@@ -546,26 +546,24 @@ namespace LiveSpaceSaver
             this.PreviewContent = GetAllPostContent();
             toolStripProgressBar1.Increment(1);
             this.toolStripStatusLabelCurrentJob.Text = toolStripProgressBar1.Value.ToString() + "/" + toolStripProgressBar1.Maximum.ToString() +" " + currentNode.FullPath + ".";
+            //Posts unchecked while they were queued need no download: skip them all.
+            while (this.previewTaskList.Count > 0 && !((TreeNode)this.previewTaskList[0]).Checked)
+            {
+                this.previewTaskList.RemoveAt(0);
+                this.toolStripProgressBar1.Increment(1);
+            }
             if (this.previewTaskList.Count > 0)
             {
                 TreeNode nodeNextTreeItem = null;
                 string content = null;
 
                 nodeNextTreeItem = (TreeNode)this.previewTaskList[0];
-                if (!nodeNextTreeItem.Checked)
-                {
-                    this.previewTaskList.RemoveAt(0);
-                    this.toolStripProgressBar1.Increment(1);
-                }
-                else
-                {
-                    this.logger.WriteLog("webBrowserHelper_DocumentCompleted: Continue loading next blog preview.");
-                    content = WebPageHtmlReader(((NodeIndexTag)nodeNextTreeItem.Tag).tag);
-                    content = PreProcessBlogPage(content);
-                    content = AttachUrlToPageContent(content, ((NodeIndexTag)nodeNextTreeItem.Tag).tag);
-                    this.logger.WriteLog("webBrowserHelper_DocumentCompleted: Next blog preview loaded, filling browser.");
-                    webBrowserHelper.DocumentText = content;
-                }
+                this.logger.WriteLog("webBrowserHelper_DocumentCompleted: Continue loading next blog preview.");
+                content = WebPageHtmlReader(((NodeIndexTag)nodeNextTreeItem.Tag).tag);
+                content = PreProcessBlogPage(content);
+                content = AttachUrlToPageContent(content, ((NodeIndexTag)nodeNextTreeItem.Tag).tag);
+                this.logger.WriteLog("webBrowserHelper_DocumentCompleted: Next blog preview loaded, filling browser.");
+                webBrowserHelper.DocumentText = content;
             }
             else
             {

@@ -566,6 +566,8 @@ namespace LiveSpaceSaver
 
             this.webBrowserBlogPreview.DocumentText = "";
             this.previewTask = this.PT_NOTHING;
+            //A preview cut off here never completes, so the tree it disabled is enabled again.
+            this.treeViewSpaceContents.Enabled = true;
             this.toolStripProgressBar1.Value = 0;
         }
 
@@ -739,8 +741,8 @@ namespace LiveSpaceSaver
                             postNode.Tag = GetNextTreeNodeTag(postLink);
 
                             TreeNode monthNode = (TreeNode)this.browserTaskList[taskIndex];
-                            // A new post takes its month's check state, so it is previewed at once
-                            // if the month was already checked.
+                            // A new post takes its month's check state, so it is previewed, at the
+                            // latest when the retrieval ends, if the month was already checked.
                             postNode.Checked = monthNode.Checked;
                             monthNode.Nodes.Add(postNode);
                             if (postNode.Checked)
@@ -782,7 +784,7 @@ namespace LiveSpaceSaver
             }
 
             // This month is finished. The next queued month is navigated to, and once the list is
-            // empty the retrieval is marked done and Save becomes available.
+            // empty the retrieval is marked done and Save becomes available, after any queued posts.
             this.browserTaskList.RemoveAt(taskIndex);
             this.toolStripProgressBar1.Increment(1);
             if (this.browserTaskList.Count > 0)
@@ -792,7 +794,16 @@ namespace LiveSpaceSaver
             else
             {
                 this.InRetrievingBlogIndex = false;
-                if (GetCheckedLevel2ItemCount() > 0)
+                //Posts that came in checked while no preview ran are still queued: start them now.
+                if (this.previewTask == this.PT_NOTHING && this.previewTaskList.Count > 0)
+                {
+                    string firstTaskTag = ((NodeIndexTag)((TreeNode)this.previewTaskList[0]).Tag).tag;
+                    this.treeViewSpaceContents.Enabled = false;
+                    this.PreviewTaskDone = false;
+                    this.previewTask = this.PT_DISPLAY;
+                    this.webBrowserHelper.DocumentText = AttachUrlToPageContent(PreProcessBlogPage(WebPageHtmlReader(firstTaskTag)), firstTaskTag);
+                }
+                else if (GetCheckedLevel2ItemCount() > 0)
                 {
                     this.toolStripButtonSave.Enabled = true;
                 }

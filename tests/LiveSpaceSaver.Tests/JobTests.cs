@@ -99,6 +99,19 @@ public class JobTests
     }
 
     [Fact]
+    public void GetContentWhilePostsDownloadLeavesTheTreeUsable()
+    {
+        Ui.Run(form =>
+        {
+            Ui.GetContent(form, Ui.Space, "200912", "200912");
+            Ui.ClickCheckBox(Ui.Root(form).Nodes[0]);
+            Ui.GetContent(form, Ui.Space, "200912", "200912");
+            WaitForPreview(form);
+            Assert.Equal(5, PostCount(form));
+        });
+    }
+
+    [Fact]
     public void PreviewShowsCheckedPostsAndTakesUncheckedOnesBackFromTheCache()
     {
         Ui.Run(form =>
@@ -125,6 +138,57 @@ public class JobTests
             WaitForPreview(form);
             Assert.Contains("Concert night", PreviewText(form));
             Assert.Equal(downloads, Downloads());
+        });
+    }
+
+    /// <summary>
+    /// Does what a user does while Get content still reads the month pages: the action runs once
+    /// the month browser has completed that many pages.
+    /// </summary>
+    static void AfterMonthPages(Form1 form, int pages, Action action)
+    {
+        WebBrowser monthBrowser = Ui.Get<WebBrowser>(form, "webBrowserContentItem");
+        WebBrowserDocumentCompletedEventHandler handler = null;
+        handler = delegate
+        {
+            if (--pages == 0)
+            {
+                monthBrowser.DocumentCompleted -= handler;
+                action();
+            }
+        };
+        monthBrowser.DocumentCompleted += handler;
+    }
+
+    [Fact]
+    public void PreviewShowsTheMonthCheckedWhileGetContentRuns()
+    {
+        Ui.Run(form =>
+        {
+            AfterMonthPages(form, 1, () => Ui.ClickCheckBox(Ui.Root(form).Nodes[1]));
+            Ui.GetContent(form, Ui.Space, "200912", "201001");
+            WaitForPreview(form);
+            foreach (string title in Titles(Ui.Root(form).Nodes[1]))
+            {
+                Assert.Contains(title.Replace("&", "&amp;"), PreviewText(form));
+            }
+            Assert.True(Ui.Get<ToolStripButton>(form, "toolStripButtonSave").Enabled);
+        });
+    }
+
+    [Fact]
+    public void PreviewGoesOnPastAPostUncheckedWhileItWasQueued()
+    {
+        Ui.Run(form =>
+        {
+            AfterMonthPages(form, 1, () => Ui.ClickCheckBox(Ui.Root(form).Nodes[1]));
+            AfterMonthPages(form, 2, () => Ui.ClickCheckBox(Ui.Root(form).Nodes[1].Nodes[1]));
+            Ui.GetContent(form, Ui.Space, "200912", "201001");
+            WaitForPreview(form);
+            string preview = PreviewText(form);
+            Assert.DoesNotContain("Christmas Eve", preview);
+            Assert.Contains("Last post of the year", preview);
+            Assert.Contains("First snow", preview);
         });
     }
 
