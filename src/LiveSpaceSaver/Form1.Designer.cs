@@ -704,6 +704,7 @@ namespace LiveSpaceSaver
                         }
                         this.logger.WriteLog("toolStripButtonSave_Click: Download finshed, file: \"" + picIt.localFile + "\"");
                     }
+                    wcClient.Dispose();
                     this.logger.WriteLog("toolStripButtonSave_Click: Refresh preview browser.");
                     this.webBrowserBlogPreview.DocumentText = tmpString;
                     MessageBox.Show(this.resourceManager.GetString("MSG_INF_SAVEFINISHED"), this.resourceManager.GetString("MSG_TIT_SAVEFINISHED"), MessageBoxButtons.OK, MessageBoxIcon.None);
@@ -738,6 +739,7 @@ namespace LiveSpaceSaver
             AboutDialog aboutDLG = null;
             aboutDLG = new AboutDialog();
             aboutDLG.ShowDialog();
+            aboutDLG.Dispose();
             
         }
 
@@ -823,6 +825,8 @@ namespace LiveSpaceSaver
             {
                 this.InRetrievingBlogIndex = false;
             }
+            //The index browser is made for this one list.
+            ((WebBrowser)sender).Dispose();
         }
     }
 }

@@ -579,7 +579,7 @@ namespace LiveSpaceSaver
             // The content returned is the text between the first pair of single quotes after the
             // key. For example, org "var a = 'v1';" with key "a =" returns "v1". When the key or
             // quotes are not found, the result is an empty string.
-            if (keyPos > 0)
+            if (keyPos >= 0)
             {
                 int quoteBegin = org.IndexOf("'", keyPos);
                 int quoteEnd = -1;
@@ -938,14 +938,16 @@ namespace LiveSpaceSaver
             try
             {
                 this.logger.WriteLog("WebPageHtmlReader: Start downloading page \"" + Url + "\"");
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-                Stream responseStream = response.GetResponseStream();
-                // The body is always decoded as UTF-8, whatever charset the response declares.
-                StreamReader reader = new StreamReader(responseStream, Encoding.UTF8);
-                pageContent = reader.ReadToEnd();
-                this.logger.WriteLog("WebPageHtmlReader: End downloading page \"" + Url + "\", Content length: " + response.ContentLength);
-                response.Close();
-                reader.Close();
+                using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
+                {
+                    Stream responseStream = response.GetResponseStream();
+                    // The body is always decoded as UTF-8, whatever charset the response declares.
+                    StreamReader reader = new StreamReader(responseStream, Encoding.UTF8);
+                    pageContent = reader.ReadToEnd();
+                    this.logger.WriteLog("WebPageHtmlReader: End downloading page \"" + Url + "\", Content length: " + response.ContentLength);
+                    response.Close();
+                    reader.Close();
+                }
             }
             catch (WebException ex)
             {
